@@ -86,6 +86,7 @@ namespace Dalvato.Utils.ServiceController
 																	Resources.ServiceNone,
 																	"",
 																	MyServiceController);
+			TrayNotificationIcon.MainForm = this;
 
 			TrayNotificationIcon.ShowBallonTipInfo(10000, Settings.Default.BallonTipTitle, "Checking status...");
 
@@ -184,11 +185,14 @@ namespace Dalvato.Utils.ServiceController
 						TrayNotificationIcon.StartAnimation();
 						break;
 				}
+				TrayNotificationIcon.ShowBallonTipInfo(ballonTipDuration, Settings.Default.BallonTipTitle, string.Format("{0}: {1}", Settings.Default.ServiceName, MyServiceController.Status));
 
 			}
 			catch (Exception ex)
 			{
-				StartStopActionWithErrors(); //This updated the tray notify icon, but does not update the form status box.
+				// Not StartStopActionWithErrors: it refreshes first, which would fail here again and recurse.
+				TrayNotificationIcon.ManageTrayNotifyIcon = Resources.ServiceStartedWithErrors;
+				TrayNotificationIcon.TrayNotifyIconTooltipText = string.Format ("{0}: {1}", Settings.Default.ServiceName, Helper.ERROR_TOOLTIP);
 				Helper.NotifyError(ex);
 			}
 		}
@@ -395,6 +399,7 @@ namespace Dalvato.Utils.ServiceController
 		/// <param name="e"></param>
 		private void tbxRefreshStatus_Click(object sender, EventArgs e)
 		{
+			MyServiceController.Refresh();
 			this.tbxServiceStatus.Text = MyServiceController.Status.ToString();
 		}
 		#endregion

@@ -79,6 +79,15 @@ namespace Dalvato.Utils.ServiceController
                 _trayNotifyIcon.ShowBalloonTip(duration, title, message, ToolTipIcon.Warning);
         }
 
+        /// <summary>
+        /// The hidden form that a double-click on the tray icon shows.
+        /// </summary>
+        public Form MainForm
+        {
+            get { return _mainForm; }
+            set { _mainForm = value; }
+        }
+
         #region Icon Property Section
         //Icon Property
         public Icon ManageTrayNotifyIcon
@@ -198,6 +207,7 @@ namespace Dalvato.Utils.ServiceController
         #region Event Handler
         private void TrayNotifyIcon_MouseDoubleClick(object sender, MouseEventArgs e)
         {
+            _mainForm.Show();
         }
 
         private void IconTimerTick(object sender, EventArgs e)
