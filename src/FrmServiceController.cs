@@ -285,6 +285,7 @@ namespace Dalvato.Utils.ServiceController
 			}
 			catch(Exception ex)
 			{
+				Helper.NotifyError(ex);
 			}
 		}
 

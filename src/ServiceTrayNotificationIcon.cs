@@ -43,7 +43,7 @@ namespace Dalvato.Utils.ServiceController
             //Main Icon
             _trayNotifyIcon.Visible = visible;
             _trayNotifyIcon.Icon = icon;
-            _trayNotifyIcon.Text = tooltip;
+            TrayNotifyIconTooltipText = tooltip;
 
             //Context Menu
             _trayNotifyIcon.ContextMenu = LoadContextMenu();
@@ -196,6 +196,7 @@ namespace Dalvato.Utils.ServiceController
         public void Dispose()
         {
             _iconTimer.Tick -= new EventHandler(IconTimerTick);
+            _iconTimer.Dispose();
 
             if (_mainMenu != null)
                 _mainMenu.Dispose();
@@ -234,7 +235,7 @@ namespace Dalvato.Utils.ServiceController
                 }
                 // A count of -1 means loop until StopAnimation; any positive count stops after
                 // that many full passes through the icon sequence.
-                if (_animationCounter == _totalAnimations && _totalAnimations != -1)
+                if (_animationCounter >= _totalAnimations && _totalAnimations != -1)
                 {
                     _animationCounter = 0;
                     _totalAnimations = 0;

@@ -123,7 +123,7 @@ namespace Dalvato.Utils.ServiceController.Tests
 
 			// Closes the error dialog, which would otherwise wait for the user.
 			System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer() { Interval = 200 };
-			closer.Tick += (sender, e) => { foreach (Form open in Application.OpenForms) if (open != _form) open.Close(); };
+			closer.Tick += (sender, e) => Application.OpenForms[Application.OpenForms.Count - 1].Close();
 			closer.Start();
 			ClickMenu(TrayMenu.StatusService);
 			closer.Dispose();
@@ -150,8 +150,10 @@ namespace Dalvato.Utils.ServiceController.Tests
 		[Fact]
 		public void TooltipIsTrimmedTo63CharactersKeepingItsTail()
 		{
-			using (ServiceTrayNotificationIcon tray = NewTray("Stopped"))
+			using (ServiceTrayNotificationIcon tray = NewTray("Stopped", new string('a', 100)))
 			{
+				Assert.Equal("..." + new string('a', 60), tray.TrayNotifyIconTooltipText);
+
 				string exact = new string('a', 63);
 				tray.TrayNotifyIconTooltipText = exact;
 				Assert.Equal(exact, tray.TrayNotifyIconTooltipText);
@@ -200,10 +202,10 @@ namespace Dalvato.Utils.ServiceController.Tests
 			File.WriteAllText(Path.Combine(_servicesDir, "TelevisService"), status);
 		}
 
-		private ServiceTrayNotificationIcon NewTray(string status)
+		private ServiceTrayNotificationIcon NewTray(string status, string tooltip = "")
 		{
 			SetService(status);
-			return new ServiceTrayNotificationIcon(false, "", null, "", new System.ServiceProcess.ServiceController("TelevisService"));
+			return new ServiceTrayNotificationIcon(false, tooltip, null, "", new System.ServiceProcess.ServiceController("TelevisService"));
 		}
 
 		private string ServiceFile
