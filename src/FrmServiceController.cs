@@ -24,9 +24,9 @@ namespace Dalvato.Utils.ServiceController
 		private TextBox tbxServiceStatus;
 		private Button btnStart;
 		private Button btnStop;
-		private Button tbxRefreshStatus;
+		private Button btnRefreshStatus;
 		private System.Windows.Forms.Timer tmrUpdateServiceStatus;
-		private System.Windows.Forms.Timer trmHideForm;
+		private System.Windows.Forms.Timer tmrHideForm;
 		private System.ServiceProcess.ServiceController MyServiceController { get; set; }
 		#endregion
 
@@ -118,7 +118,7 @@ namespace Dalvato.Utils.ServiceController
 		/// <param name="e"></param>
 		private void FrmServiceController_Load(object sender, EventArgs e)
 		{
-			this.trmHideForm.Enabled = true;
+			this.tmrHideForm.Enabled = true;
 		}
 
 		/// <summary>
@@ -398,7 +398,7 @@ namespace Dalvato.Utils.ServiceController
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void tbxRefreshStatus_Click(object sender, EventArgs e)
+		private void btnRefreshStatus_Click(object sender, EventArgs e)
 		{
 			MyServiceController.Refresh();
 			this.tbxServiceStatus.Text = MyServiceController.Status.ToString();
@@ -419,16 +419,16 @@ namespace Dalvato.Utils.ServiceController
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void trmHideForm_Tick(object sender, EventArgs e)
+		private void tmrHideForm_Tick(object sender, EventArgs e)
 		{
 			this.Hide(); //We don´t want to show the application, only notify icon in the system tray notifications area.
 			// Main set Opacity to 0. It is restored only after Hide so the form does not flash,
 			// and a later Show displays it normally.
 			this.Opacity = 1;
 			this.WindowState = FormWindowState.Normal; //This is for display the form if the user want to
-			this.trmHideForm.Enabled = false;
+			this.tmrHideForm.Enabled = false;
 			// One-shot timer: disabled and disposed on its first tick.
-			this.trmHideForm.Dispose();
+			this.tmrHideForm.Dispose();
 			// Polling starts at the short interval. The first tick moves it to the long one if the
 			// service is already settled.
 			tmrUpdateServiceStatus.Interval = (int)Settings.Default.TimerIntervalChangingStatus;
@@ -460,7 +460,7 @@ namespace Dalvato.Utils.ServiceController
 		}
 
 		/// <summary>
-		/// Designer layout. The 10000 ms polling interval set here is replaced when trmHideForm
+		/// Designer layout. The 10000 ms polling interval set here is replaced when tmrHideForm
 		/// fires, 10 ms after Load.
 		/// </summary>
 		private void InitializeComponent()
@@ -472,9 +472,9 @@ namespace Dalvato.Utils.ServiceController
 			this.tbxServiceStatus = new System.Windows.Forms.TextBox();
 			this.btnStart = new System.Windows.Forms.Button();
 			this.btnStop = new System.Windows.Forms.Button();
-			this.tbxRefreshStatus = new System.Windows.Forms.Button();
+			this.btnRefreshStatus = new System.Windows.Forms.Button();
 			this.tmrUpdateServiceStatus = new System.Windows.Forms.Timer(this.components);
-			this.trmHideForm = new System.Windows.Forms.Timer(this.components);
+			this.tmrHideForm = new System.Windows.Forms.Timer(this.components);
 			this.SuspendLayout();
 			// 
 			// lblServiceName
@@ -529,32 +529,32 @@ namespace Dalvato.Utils.ServiceController
 			this.btnStop.UseVisualStyleBackColor = true;
 			this.btnStop.Click += new System.EventHandler(this.btnStop_Click);
 			// 
-			// tbxRefreshStatus
+			// btnRefreshStatus
 			// 
-			this.tbxRefreshStatus.Location = new System.Drawing.Point(272, 37);
-			this.tbxRefreshStatus.Name = "tbxRefreshStatus";
-			this.tbxRefreshStatus.Size = new System.Drawing.Size(75, 23);
-			this.tbxRefreshStatus.TabIndex = 6;
-			this.tbxRefreshStatus.Text = "Refresh";
-			this.tbxRefreshStatus.UseVisualStyleBackColor = true;
-			this.tbxRefreshStatus.Click += new System.EventHandler(this.tbxRefreshStatus_Click);
+			this.btnRefreshStatus.Location = new System.Drawing.Point(272, 37);
+			this.btnRefreshStatus.Name = "btnRefreshStatus";
+			this.btnRefreshStatus.Size = new System.Drawing.Size(75, 23);
+			this.btnRefreshStatus.TabIndex = 6;
+			this.btnRefreshStatus.Text = "Refresh";
+			this.btnRefreshStatus.UseVisualStyleBackColor = true;
+			this.btnRefreshStatus.Click += new System.EventHandler(this.btnRefreshStatus_Click);
 			// 
 			// tmrUpdateServiceStatus
 			// 
 			this.tmrUpdateServiceStatus.Interval = 10000;
 			this.tmrUpdateServiceStatus.Tick += new System.EventHandler(this.tmrUpdateServiceStatus_Tick);
 			// 
-			// trmHideForm
+			// tmrHideForm
 			// 
-			this.trmHideForm.Interval = 10;
-			this.trmHideForm.Tick += new System.EventHandler(this.trmHideForm_Tick);
+			this.tmrHideForm.Interval = 10;
+			this.tmrHideForm.Tick += new System.EventHandler(this.tmrHideForm_Tick);
 			// 
 			// FrmServiceController
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(552, 374);
-			this.Controls.Add(this.tbxRefreshStatus);
+			this.Controls.Add(this.btnRefreshStatus);
 			this.Controls.Add(this.btnStop);
 			this.Controls.Add(this.btnStart);
 			this.Controls.Add(this.tbxServiceStatus);

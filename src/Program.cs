@@ -21,7 +21,7 @@ namespace Dalvato.Utils.ServiceController
 				//Hide the form (actually do not show it)
 				form.Visible = false;
 				// Application.Run shows the form despite Visible = false. Zero opacity keeps it
-				// unseen until trmHideForm hides it.
+				// unseen until tmrHideForm hides it.
 				form.Opacity = 0;
 				Application.Run(form);
 			}

@@ -103,7 +103,7 @@ namespace Dalvato.Utils.ServiceController.Tests
 			Assert.True(_form.Visible);
 
 			SetService("Running");
-			Field<Button>(_form, "tbxRefreshStatus").PerformClick();
+			Field<Button>(_form, "btnRefreshStatus").PerformClick();
 			Assert.Equal("Running", StatusBox);
 		}
 
