@@ -98,7 +98,7 @@ namespace Dalvato.Utils.ServiceController
 		/// Initialize the notify icon directly.
 		/// </summary>
 		/// <param name="status"></param>
-		private void IntitializeDirectlyNotifyIcon(ServiceControllerStatus status)
+		private void InitializeDirectlyNotifyIcon(ServiceControllerStatus status)
 		{
 			NotifyIconService = new NotifyIcon();
 			NotifyIconService.Visible = true;
