@@ -55,8 +55,7 @@ namespace Dalvato.Utils.ServiceController
 				// InvalidOperationException.
 				MyServiceController = new System.ServiceProcess.ServiceController(Settings.Default.ServiceName);
 
-				ServiceControllerStatus currentStatus = MyServiceController.Status;
-				this.tbxServiceStatus.Text = currentStatus.ToString();
+				this.tbxServiceStatus.Text = MyServiceController.Status.ToString();
 				this.tbxServiceName.Text = Settings.Default.ServiceName;
 
 				InitializeTrayNotificationIcon();
@@ -103,8 +102,7 @@ namespace Dalvato.Utils.ServiceController
 			NotifyIconService = new NotifyIcon();
 			NotifyIconService.Visible = true;
 			NotifyIconService.Text = Settings.Default.BallonTipTitle;
-			Icon iconInUse = Resources.ServiceNone;
-			NotifyIconService.Icon = iconInUse;
+			NotifyIconService.Icon = Resources.ServiceNone;
 
 			NotifyIconService.ShowBalloonTip (2000, Settings.Default.BallonTipTitle, "Loading...", ToolTipIcon.Info);
 			RefreshStatus (status);
@@ -439,8 +437,7 @@ namespace Dalvato.Utils.ServiceController
 		{
 			// Opens the fixed local login page through the shell, so the default browser handles
 			// it.
-			ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo("http://127.0.0.1/Login.aspx");
-			Process.Start(psi);
+			Process.Start(new ProcessStartInfo("http://127.0.0.1/Login.aspx"));
 		}
 		#endregion
 
